@@ -127,13 +127,13 @@ namespace CydeRix {
         **********************************************************************/
         public static int Write_IHexRecord(IHexRecord ihexRecord, StreamWriter file_out)
         {
-            // Returns -4 for a null record or writer, -3 for an over-long record, and 0 after
-            // writing.
+            // Returns -4 for a null record or writer, -3 for a record of more than 255 data bytes,
+            // whose length would not fit two hex digits, and 0 after writing.
             if ((ihexRecord == null) || (file_out == null)) return -4;
             // Length and address are written in hex, but the type uses D2, two decimal digits.
             // That matches hex only for types 0 to 9, a range that holds the standard types 00 to
             // 05.
-            if (ihexRecord.dataLen > 256) return -3;
+            if (ihexRecord.dataLen > 255) return -3;
         
             //Write to the actual file:
             // Write line start, data length, address and record type

@@ -1211,10 +1211,12 @@ namespace CydeRix
                 while ((recordData = staticPartOfHEXFile.ReadLine()) != null)
                 {
                     // ReadLine already drops line endings, so this only leaves blank lines empty;
-                    // those are skipped and every other firmware line is copied unchanged.
+                    // those are skipped, and so is the firmware's own end-of-file record (type 01),
+                    // so that the preset records below are not written after it. Every other
+                    // firmware line is copied unchanged.
                     string currentRecordBuffer = recordData.Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
                     
-                    if (currentRecordBuffer == "")
+                    if (currentRecordBuffer == "" || (currentRecordBuffer.Length >= 9 && currentRecordBuffer.Substring(7, 2) == "01"))
                     {
                         continue;
                     }
