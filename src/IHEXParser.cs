@@ -54,7 +54,7 @@ namespace CydeRix {
             // is 0 to 255 and the sum cannot overflow. Characters after the checksum, such as a
             // trailing '\r', are ignored. Address and type are already written into ihexRecord, so
             // a failed read leaves it partly changed.
-            if ((uint) recordBuff.Length < (uint) (9 + dataLen*2 + 2))
+            if (recordBuff.Length < 9 + dataLen*2 + 2)
                 return -3; // if there is not enough input to read
             // ihexRecord.data must already hold at least dataLen bytes, or this throws
             // IndexOutOfRangeException.

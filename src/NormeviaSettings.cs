@@ -1210,13 +1210,10 @@ namespace CydeRix
 
                 while ((recordData = staticPartOfHEXFile.ReadLine()) != null)
                 {
-                    // ReadLine already drops line endings, so this only leaves blank lines empty;
-                    // those are skipped, and so is the firmware's own end-of-file record (type 01),
-                    // so that the preset records below are not written after it. Every other
-                    // firmware line is copied unchanged.
-                    string currentRecordBuffer = recordData.Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
-                    
-                    if (currentRecordBuffer == "" || (currentRecordBuffer.Length >= 9 && currentRecordBuffer.Substring(7, 2) == "01"))
+                    // ReadLine drops line endings. Blank lines are skipped, and so is the
+                    // firmware's own end-of-file record (type 01), so that the preset records below
+                    // are not written after it. Every other firmware line is copied unchanged.
+                    if (recordData == "" || (recordData.Length >= 9 && recordData.Substring(7, 2) == "01"))
                     {
                         continue;
                     }
@@ -1273,8 +1270,6 @@ namespace CydeRix
                 return;
             }
 
-            StreamReader presetHexFile = null;
-            
             try
             {
                 int counter = 0;
@@ -1491,13 +1486,6 @@ namespace CydeRix
             {
                 MessageBox.Show(String.Format("An exception has occurred.{0}{1}", Environment.NewLine, e.Message), Assembly.GetExecutingAssembly().GetName().CodeBase, MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            finally
-            {
-                if (presetHexFile != null)
-                {
-                    presetHexFile.Close();
-                }
-            }
         }
 
         #endregion
@@ -1515,7 +1503,7 @@ namespace CydeRix
             
             if (node == null)
             {
-                throw (new ApplicationException (String.Format ("Xml node \"mode\" with attribute \"name\" is absent in xml.")));
+                throw (new ApplicationException ("Xml node \"mode\" with attribute \"name\" is absent in xml."));
             }
 
             if (node.Attributes["id"] == null)
@@ -1549,7 +1537,6 @@ namespace CydeRix
         /// </summary>
         private void GetData(String valueNodePath, String attr1, String offsetNodePath, String attr2, ref String value, ref UInt16 address, ref String data, bool add)
         {
-            UInt16 offset = 0;
             String offsetString = "";
 
             XmlNode root = aXML.DocumentElement;
@@ -1614,7 +1601,7 @@ namespace CydeRix
                     // two-character prefix: "0x23" gives 0x23, while a value without the prefix
                     // loses real digits.
                     offsetString = child.Attributes[attr2].Value.Substring(2);
-                    address = (UInt16)(offset + UInt16.Parse(offsetString, System.Globalization.NumberStyles.HexNumber));
+                    address = UInt16.Parse(offsetString, System.Globalization.NumberStyles.HexNumber);
                 }
 
                 data = value;
@@ -1645,7 +1632,6 @@ namespace CydeRix
         /// </summary>
         private void GetAddress(String offsetNodePath, String attr, ref UInt16 address)
         {
-            UInt16 offset = 0;
             XmlNode root = aXML.DocumentElement;
             XmlNode child = root.SelectSingleNode(offsetNodePath);
 
@@ -1661,7 +1647,7 @@ namespace CydeRix
 
             String offsetString = child.Attributes[attr].Value.Substring(2);
 
-            address = (UInt16)(offset + UInt16.Parse(offsetString, System.Globalization.NumberStyles.HexNumber));
+            address = UInt16.Parse(offsetString, System.Globalization.NumberStyles.HexNumber);
         }
 
         /// <summary>
