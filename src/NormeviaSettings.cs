@@ -1382,13 +1382,13 @@ namespace CydeRix
                         case 3:
                             /* Update Mode Sequencing GUI Collection */
 
-                            foreach (Mode modeCollection  in modesSlot1Collection)
+                            foreach (Mode mode in modesSlot1Collection)
                             {
                                 // Every position is cleared first so that positions beyond the
                                 // stored count do not keep selections from before the load.
-                                modeCollection.selectedName = null;
-                                modeCollection.selectedValue = null;
-                                modeCollection.isValueEnabled = false;
+                                mode.selectedName = null;
+                                mode.selectedValue = null;
+                                mode.isValueEnabled = false;
                             }
 
                             for (int i = 0; i < slot_1_modes_length; i++)
@@ -1406,11 +1406,11 @@ namespace CydeRix
                             break;                           
 			            case 4:
                             /* Update Mode Sequencing GUI Collection */
-                            foreach (Mode modeCollection in modesSlot2Collection)
+                            foreach (Mode mode in modesSlot2Collection)
                             {
-                                modeCollection.selectedName = null;
-                                modeCollection.selectedValue = null;
-                                modeCollection.isValueEnabled = false;
+                                mode.selectedName = null;
+                                mode.selectedValue = null;
+                                mode.isValueEnabled = false;
                             }
 
                             for (int i = 0; i < slot_2_modes_length; i++)
@@ -1615,9 +1615,9 @@ namespace CydeRix
         {
             int counter = 0;
 
-            foreach (Mode modesCollection  in targetCollection)
+            foreach (Mode mode in targetCollection)
             {
-                if (modesCollection.selectedName != null && modesCollection.selectedName != "")
+                if (mode.selectedName != null && mode.selectedName != "")
                 {
                     counter++;
                 }
