@@ -673,7 +673,6 @@ namespace CydeRix
                     XmlNode root = aXML.DocumentElement;
                     XmlNodeList modesList;
                     List<String> compatibleModesIdList;
-                    XmlNode sourceModeNode;
                     XmlNode compatibleModeNode;
 
                     compatibleModesIdList = new List<string>();
